@@ -154,8 +154,7 @@ namespace OpenTran
             {
                 //get working dir from source file full path
                 String e = "";
-                String dummy = "";
-                GetDirAndFileName(m_SourceFile, out m_WD, out dummy, out e);
+                GetDirAndFileName(m_SourceFile, out m_WD, out _, out e);
                 if (!String.IsNullOrEmpty(e))
                 {
                     Utils.Utils.FileWriteToLog("OpenTran.log", "Set tran path and file name Error: " + e);
@@ -188,7 +187,7 @@ namespace OpenTran
                 else
                     logPath += "/";
 
-            m_logFile = Path.Combine(new string[] { logPath + "OpenTran.log" });
+            m_logFile = logPath + "OpenTran.log";
 
             return 0;
         

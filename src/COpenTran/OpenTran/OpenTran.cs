@@ -153,11 +153,11 @@ namespace OpenTran
             if ((String.IsNullOrEmpty(m_WD)) && (!String.IsNullOrEmpty(m_SourceFile)))
             {
                 //get working dir from source file full path
-                String e = "";
-                GetDirAndFileName(m_SourceFile, out m_WD, out _, out e);
-                if (!String.IsNullOrEmpty(e))
+                String err = "";
+                GetDirAndFileName(m_SourceFile, out m_WD, out _, out err);
+                if (!String.IsNullOrEmpty(err))
                 {
-                    Utils.Utils.FileWriteToLog("OpenTran.log", "Set tran path and file name Error: " + e);
+                    Utils.Utils.FileWriteToLog("OpenTran.log", "Set tran path and file name Error: " + err);
                     return RetCodeMng((int)ReturnCode.ARGUMENTS_INVALID);
                 }
             }
@@ -400,9 +400,9 @@ namespace OpenTran
                 if (!String.IsNullOrEmpty(m_WD))
                     objTran.folderName = m_WD;
 
-                String d = "";
+                String sDelimiter = "";
                 if (tranArray.Length > 1)
-                    d = ";";
+                    sDelimiter = ";";
 
                 foreach (string sTran in tranArray)
                 {
@@ -420,7 +420,7 @@ namespace OpenTran
                     if (rc != 0)
                         return rc;
 
-                    sOpenTranData += sOpenTran + d;
+                    sOpenTranData += sOpenTran + sDelimiter;
 
                 }
 
@@ -519,7 +519,7 @@ namespace OpenTran
         {
 			string sDestFile;
             string sTranFile;
-            string m_WD = "";
+            string sWD = "";
 
             try
             {
@@ -534,11 +534,11 @@ namespace OpenTran
                 sTranFile = objApplicationArgs.TranSource;
 
                 //working directory
-                if (objApplicationArgs.isWorkingDirectory(ref m_WD) && m_WD != "" && m_WD.Substring(m_WD.Length - 1, 1) != "\\" && m_WD.Substring(m_WD.Length - 1, 1) != "/")                
+                if (objApplicationArgs.isWorkingDirectory(ref sWD) && sWD != "" && sWD.Substring(sWD.Length - 1, 1) != "\\" && sWD.Substring(sWD.Length - 1, 1) != "/")                
                     if (Utils.Utils.IsWindows)
-                        m_WD += "\\";
+                        sWD += "\\";
                     else
-                        m_WD += "/";
+                        sWD += "/";
             }
             catch
             {
@@ -549,7 +549,7 @@ namespace OpenTran
             try
             {
                 Console.WriteLine("OpenTran - Please Wait ...");
-                COpenTran obj = new COpenTran(sDestFile, sTranFile, m_WD);
+                COpenTran obj = new COpenTran(sDestFile, sTranFile, sWD);
                 return obj.OpenTranProc();
 
             }

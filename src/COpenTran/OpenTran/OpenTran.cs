@@ -476,7 +476,7 @@ namespace OpenTran
                 }
                 catch
                 {
-                    return -1;
+                    return (int)ReturnCode.TRAN_FILE_NOT_FOUND;
                 }
         
 
@@ -493,18 +493,18 @@ namespace OpenTran
                     int resultCode = 0;
                     totalXML = xml_obj.GetTotalFromTranFile(objOpenTran.StartData.RetailerNumber_s, ref err,ref resultCode);
                     if (resultCode == -6) //file not found
-                        return -1;
+                        return (int)ReturnCode.TRAN_FILE_NOT_FOUND;
 
                     if(!String.IsNullOrEmpty(err))
                     {
                         Utils.Utils.FileWriteToLog(objOpenTran.m_logFile, "GetTotalXML,GetTotalFromTranFile Failed : (" + resultCode + ")" + err);
-                        return -2;
+                        return (int)ReturnCode.TRAN_FILE_READ_ERROR;
                     }
                 }
                 catch (Exception e)
                 {
                     Utils.Utils.FileWriteToLog(objOpenTran.m_logFile, "GetTotalXML,GetTotalFromTranFile Exception : " + e.Message + (e.InnerException != null ? ", " + e.InnerException : ""));
-                    return -2;
+                    return (int)ReturnCode.TRAN_FILE_READ_ERROR;
                 }
             }
             catch
